@@ -104,7 +104,7 @@ namespace SaveImage
                     OldImg = dr["Pictures"].ToString();
                     if (OldImg == Image1.ImageUrl)
                     {
-                        ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('This Image Already Exist.')", true);
+                        ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('This Image Already Exist.');", true);
                     }
 
                 }

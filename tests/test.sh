@@ -17,4 +17,11 @@ post btnUpload $T/text.png; ok "text named .png refused" has "$bad"
 get; post btnUpload $T/t.jpg; ok "PNG named .jpg refused" has "$bad"
 get; post btnUpload $T/t.png; ok "PNG upload previewed" has 'id="Image1" src="Uploads/t.png"'
 ok "saved file equals the one sent" cmp -s $T/t.png src/Uploads/t.png
+rows() { [ "$(sqlite3 $DB "select count(*) from ImageUpload where Pictures='Uploads/t.png'")" = $1 ]; }
+post btnSave; ok "path saved" rows 1; ok "no error on save" has '<span id="Label1"></span>'
+post btnSave; ok "same path alerts" has "alert('This Image Already Exist.');"; ok "no second row" rows 1
+sqlite3 $DB "drop table ImageUpload"
+post btnSave; ok "SQL error shows" has "Application Error.SQLite Error 1: 'no such table: ImageUpload'"
+kill $SQL_PID; sleep 1
+post btnSave; ok "no database shows error" has '<span id="Label1" style="color:Red;">Application Error.'
 echo "$pass passed, $fail failed"; rm -rf $T; [ $fail = 0 ]

@@ -1,0 +1,1 @@
+CREATE TABLE ImageUpload (Pictures nvarchar(500))
