@@ -10,7 +10,7 @@ post() { # post BUTTON [FILE]: clicks the button on the last page, sending FILE 
   curl -s $U -F "__VIEWSTATE=$vs" -F "__EVENTVALIDATION=$ev" -F "$1=$1" ${2:+-F FileUpload1=@$2} >$T/out
 }
 base64 -d >$T/t.png <<<iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==
-echo text >$T/text.png; cp $T/t.png $T/t.jpg
+rm -f src/Uploads/t.png; echo text >$T/text.png; cp $T/t.png $T/t.jpg
 bad="Application Error : The selected file is not a supported image."
 get; ok "page opens" has 'id="FileUpload1"'
 post btnUpload $T/text.png; ok "text named .png refused" has "$bad"
