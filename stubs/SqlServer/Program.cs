@@ -44,7 +44,6 @@ void Serve(TcpClient client)
             Send(stream, ((MemoryStream)w.BaseStream).ToArray());
         }
     }
-    catch (EndOfStreamException) { }
     catch (IOException) { }
 }
 
