@@ -126,6 +126,7 @@ namespace SaveImage
 
                 Label1.ForeColor = System.Drawing.Color.Red;
                 Label1.Text = "Application Error." + ex.Message;
+                con.Close();
 
             }
         }

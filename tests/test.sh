@@ -22,6 +22,7 @@ post btnSave; ok "path saved" rows 1; ok "no error on save" has '<span id="Label
 post btnSave; ok "same path alerts" has "alert('This Image Already Exist.');"; ok "no second row" rows 1
 sqlite3 $DB "drop table ImageUpload"
 post btnSave; ok "SQL error shows" has "Application Error.SQLite Error 1: 'no such table: ImageUpload'"
+post btnSave; ok "failed save frees its connection" [ $(grep -c ':0599 01 ' /proc/net/tcp) = 1 ]
 kill $SQL_PID; sleep 1
 post btnSave; ok "no database shows error" has '<span id="Label1" style="color:Red;">Application Error.'
 echo "$pass passed, $fail failed"; rm -rf $T; [ $fail = 0 ]
