@@ -12,7 +12,7 @@ namespace SaveImage
 {
     public partial class WebForm2 : System.Web.UI.Page
     {
-        SqlConnection con = new SqlConnection(ConfigurationManager.ConnectionStrings["CONN"].ConnectionString.ToString());
+        SqlConnection con = new SqlConnection(ConfigurationManager.ConnectionStrings["CONN"].ConnectionString);
         string ImageStr, OldImg;
         protected void Page_Load(object sender, EventArgs e)
         {
